@@ -38,8 +38,8 @@ namespace Galvelia.SharePoint.Setup.SFX
 
                 param = sb.ToString().Trim();
 
-                // override output path
-                Regex reOutput = new Regex(@"([\/\-]output\s+\"")([^\""]*)(\"")", RegexOptions.IgnoreCase);
+                // override output path; the switch in "/" form arrives quoted like a value
+                Regex reOutput = new Regex(@"((?:\""\/output\""|[\/\-]output)\s+\"")([^\""]*)(\"")", RegexOptions.IgnoreCase);
                 if (reOutput.IsMatch(param))
                 {
                     // The extracted files go into a subfolder named after this executable inside
@@ -51,7 +51,7 @@ namespace Galvelia.SharePoint.Setup.SFX
 
                     param =
                         reOutput.Replace(param,
-                            String.Format("$1{0}$3", outputPath));
+                            String.Format("${{1}}{0}$3", outputPath.Replace("$", "$$")));
                 }
 
 

@@ -52,17 +52,19 @@ public class LauncherTests : IDisposable
         Assert.Equal(new[] { "-quiet", "a b", "-output" }, lines.Skip(1));
     }
 
-    [Fact]
-    public void OutputUnpacksIntoTheLaunchersSubfolderAfterClearingIt()
+    [Theory]
+    [InlineData("-output")]
+    [InlineData("/output")]
+    public void OutputUnpacksIntoTheLaunchersSubfolderAfterClearingIt(String outputSwitch)
     {
         String output = Path.Combine(temp, "out dir");
         String target = Path.Combine(output, "SFX");
         Directory.CreateDirectory(target);
         File.WriteAllText(Path.Combine(target, "earlier.txt"), "");
 
-        String[] lines = Run("-output", output);
+        String[] lines = Run(outputSwitch, output);
 
-        Assert.Equal(new[] { target, "-output", target }, lines);
+        Assert.Equal(new[] { target, outputSwitch, target }, lines);
         Assert.False(File.Exists(Path.Combine(target, "earlier.txt")));
     }
 }
